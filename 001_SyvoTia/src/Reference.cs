@@ -142,3 +142,25 @@ public class SyvoTiaAppDetails {
 /// <remarks/>
 [System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
 public delegate void GetLastKnownVersionCompletedEventHandler(object sender, GetLastKnownVersionCompletedEventArgs e);
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.ComponentModel.DesignerCategoryAttribute("code")]
+public class GetLastKnownVersionCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
+    
+    private object[] results;
+    
+    internal GetLastKnownVersionCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
+            base(exception, cancelled, userState) {
+        this.results = results;
+    }
+    
+    /// <remarks/>
+    public SyvoTiaAppDetails Result {
+        get {
+            this.RaiseExceptionIfNecessary();
+            return ((SyvoTiaAppDetails)(this.results[0]));
+        }
+    }
+}

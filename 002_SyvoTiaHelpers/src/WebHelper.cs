@@ -57,8 +57,8 @@ else
     public static HttpWebResponse GetResponse(HttpWebRequest httpReq)
     {
       // Retries only when the thread pool reports too few free threads, waiting 4 seconds each
-      // time. The loop allows at most 5 attempts. If every attempt hits that error, httpResp is
-      // still null and null is returned.
+      // time. The loop allows at most 5 attempts. If every attempt hits that error, an
+      // ApplicationException is thrown.
       HttpWebResponse httpResp = null;
       try
       {
@@ -82,7 +82,7 @@ else
               throw;
           }
         }
-        if(i>=10)
+        if(i>=5)
           throw new ApplicationException("WARNING : Not enough resources to download " + httpReq.RequestUri.ToString());
 
         return httpResp;
@@ -120,11 +120,12 @@ else
       httpReq.ContentLength = sendData.Length;
       httpReq.Method = "POST";
 
-      using (StreamWriter reqStreamWriter = new StreamWriter( httpReq.GetRequestStream(),encoding))
+      // The bytes counted above are written as they are: a StreamWriter would add the encoding's
+      // preamble (the UTF-8 BOM) beyond ContentLength.
+      using (Stream reqStream = httpReq.GetRequestStream())
       {
-        reqStreamWriter.AutoFlush = true;
         //perform post
-        reqStreamWriter.Write(postData);
+        reqStream.Write(sendData, 0, sendData.Length);
       }
 
       return GetResponse(httpReq);
@@ -211,11 +212,11 @@ else
                                  @"</tr>",
                                  @"</td>",
                                  @"<([^<])*>",
-                                 @" ",
-                                 @"<",
-                                 @">",
-                                 @"&",
-                                 @"""",
+                                 @"&nbsp;",
+                                 @"&lt;",
+                                 @"&gt;",
+                                 @"&amp;",
+                                 @"&quot;",
                                  "\u00AD"
                                };
       string[] aryRep ={

@@ -264,10 +264,12 @@ namespace WMFSDKWrapper
 
             wIndex = GetAttributeIndex(pwszAttribName);
 
-            // A missing name is silently ignored. This path does not set tagChanged, so a delete
-            // alone is not flushed by Dispose.
+            // A missing name is silently ignored.
             if (-1 != wIndex)
+            {
                 MetdataEditorHeaderInfo.DeleteAttribute(wStreamNum, (System.UInt16)wIndex);
+                tagChanged = true;
+            }
         }
 
 
@@ -327,7 +329,7 @@ namespace WMFSDKWrapper
 
                     nValueLength = 4;
                     uint[] dwBool;
-                    dwBool = new uint[1] { System.Convert.ToUInt32(pwszValue) };
+                    dwBool = new uint[1] { System.Convert.ToUInt32(System.Convert.ToBoolean(pwszValue)) };
                     // Any nonzero input is collapsed to 1.
                     if (dwBool[0] != 0)
                         dwBool[0] = 1;  // According to documentation WMT_TYPE_BOOL value must be 0 or 1

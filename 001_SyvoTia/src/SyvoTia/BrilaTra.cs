@@ -154,7 +154,7 @@ namespace SyvoTia
                 thread_ShowWaitDialog.Abort();
                 thread_setUpgradeDetails.Abort();
 
-                if (displayResult == true)
+                if (displayResult == true && !abort)
                 {
                     string bannerString = "Sorry - Could not check for Upgrades Available!\n" +
                     "You may manually check http://SyvoTia.example/" + this._AppName + " for a new version!\n\nError Details Below:\n---------------------\n\n" +
@@ -198,10 +198,13 @@ namespace SyvoTia
         {
             if (this.displayResult == true)
             {
-                ThreadWait ThreadWait_Dialog = new ThreadWait();
-                ThreadWait_Dialog.Text = "SyvoTia App Upgrade Checker";
-                ThreadWait_Dialog.label1.Text = "Cheking for Upgrade ... Please Wait ...";
-                ThreadWait_Dialog.ShowDialog();
+                // Disposed as the aborted thread unwinds, so the dialog's window does not stay behind.
+                using (ThreadWait ThreadWait_Dialog = new ThreadWait())
+                {
+                    ThreadWait_Dialog.Text = "SyvoTia App Upgrade Checker";
+                    ThreadWait_Dialog.label1.Text = "Cheking for Upgrade ... Please Wait ...";
+                    ThreadWait_Dialog.ShowDialog();
+                }
             }
         }
         #endregion
