@@ -131,11 +131,12 @@ namespace WMFSDKWrapper
 
         public void SetAttribute(ushort wStreamNum, string pszName, WMT_ATTR_DATATYPE Type, byte[] pValue, ushort cbLength)
         {
+            ContentDescriptor attribute = ToDescriptor(pszName, Type, pValue, cbLength);
             int index = attributes.FindIndex(d => d.Name == pszName);
             if (index == -1)
-                attributes.Add(ToDescriptor(pszName, Type, pValue, cbLength));
+                attributes.Add(attribute);
             else
-                attributes[index] = ToDescriptor(pszName, Type, pValue, cbLength);
+                attributes[index] = attribute;
         }
 
         public void AddAttribute(ushort wStreamNum, string pszName, out ushort pwIndex, WMT_ATTR_DATATYPE Type,
