@@ -55,11 +55,14 @@ public class WMFInteractorTests
             media.SetAttributeByName("WM/TrackNumber", 7);
             media.SetAttributeByName("IsVBR", true);
             media.SetAttributeByName("WM/EncodingTime", released);
+            // Found by index whatever its case, but "title" can't be read by name.
+            media.SetAttributeByName("title", "lower case");
         }
         using (WMFInteractor media = new WMFInteractor(file))
         {
-            Assert.Equal(5, media.GetAttributeCount());
+            Assert.Equal(6, media.GetAttributeCount());
             Assert.Equal("New Title", media.GetAttributeValueByName("Title"));
+            Assert.Equal("lower case", media.GetAttributeValueByName("title"));
             Assert.Equal("7", media.GetAttributeValueByName("WM/TrackNumber"));
             Assert.Equal("True", media.GetAttributeValueByName("IsVBR"));
             Assert.Equal(released.ToFileTime().ToString(), media.GetAttributeValueByName("WM/EncodingTime"));

@@ -53,10 +53,15 @@ namespace WMFSDKWrapper
         {
             if (null != MetadataEditor)
             {
-                if (tagChanged)
-                    MetadataEditor.Flush();
-
-                MetadataEditor.Close();
+                try
+                {
+                    if (tagChanged)
+                        MetadataEditor.Flush();
+                }
+                finally
+                {
+                    MetadataEditor.Close();
+                }
             }
         }
 
@@ -244,7 +249,7 @@ namespace WMFSDKWrapper
                 // Comparing by string form skips an identical rewrite so the file is not flushed
                 // for an unchanged value. The read value has its surrounding quotes trimmed, so it
                 // compares against the raw string.
-                if (Object.Equals(val.ToString(), pwszAttribValue.ToString()))
+                if (Object.Equals(val, pwszAttribValue.ToString()))
                     return;
 
                 // The length is cast to UInt16 here, so values above 65535 bytes are truncated in
@@ -360,24 +365,24 @@ namespace WMFSDKWrapper
                     // byte-order mark before the text is decoded.
                     if (dwValueLen == 0)
                         sReturn = null;
-                    else if ((254 == System.Convert.ToInt16(pbValue[0])) && (255 == System.Convert.ToInt16(pbValue[1])))
+                    else if ((255 == System.Convert.ToInt16(pbValue[0])) && (254 == System.Convert.ToInt16(pbValue[1])))
                     {
                         // UTF16-LE with BOM
                         sReturn = "\"UTF-16LE BOM+\"";
-                        // Each branch decodes two-byte units up to, but not including, the final
-                        // two bytes, which hold the NUL terminator.
+                        // Each branch decodes two-byte units after any BOM up to, but not including,
+                        // the final two bytes, which hold the NUL terminator.
                         if (4 <= dwValueLen)
-                            for (int ix = 0; ix < (pbValue.Length - 2); ix += 2)
+                            for (int ix = 2; ix < (pbValue.Length - 2); ix += 2)
                                 sReturn += System.Convert.ToString(System.BitConverter.ToChar(pbValue, ix));
                         sReturn += "\"";
                     }
-                    else if ((255 == System.Convert.ToInt16(pbValue[0])) && (254 == System.Convert.ToInt16(pbValue[1])))
+                    else if ((254 == System.Convert.ToInt16(pbValue[0])) && (255 == System.Convert.ToInt16(pbValue[1])))
                     {
                         // UTF16-BE with BOM
                         sReturn = "\"UTF-16BE BOM+\"";
                         if (4 <= dwValueLen)
-                            for (int ix = 0; ix < (pbValue.Length - 2); ix += 2)
-                                sReturn += System.Convert.ToString(System.BitConverter.ToChar(pbValue, ix));
+                            for (int ix = 2; ix < (pbValue.Length - 2); ix += 2)
+                                sReturn += System.Convert.ToString((char)((pbValue[ix] << 8) | pbValue[ix + 1]));
                         sReturn += "\"";
                     }
                     else

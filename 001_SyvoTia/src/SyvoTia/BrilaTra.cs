@@ -104,7 +104,7 @@ namespace SyvoTia
                 thread_ShowWaitDialog.Start();
                 thread_setUpgradeDetails.Start();
                 int time = 0;
-                while (thread_setUpgradeDetails.IsAlive)
+                while (thread_setUpgradeDetails.IsAlive || UpgradeCheckresults_Error != null)
                 {
                     Thread.Sleep(1000);
                     if (time == 20) // 20 Seconds Time-out!
