@@ -8,7 +8,7 @@ namespace WMFSDKWrapper
     public class WMFInteractor : IDisposable
     {
         private IWMMetadataEditor MetadataEditor;
-        private IWMHeaderInfo3 MetdataEditorHeaderInfo;
+        private IWMHeaderInfo3 MetadataEditorHeaderInfo;
         private String _filename;
         private bool tagChanged;
 
@@ -33,7 +33,7 @@ namespace WMFSDKWrapper
             WMFSDKFunctions.WMCreateEditor(out MetadataEditor);
             MetadataEditor.Open(_filename);
 
-            MetdataEditorHeaderInfo = (IWMHeaderInfo3)MetadataEditor;
+            MetadataEditorHeaderInfo = (IWMHeaderInfo3)MetadataEditor;
 
         }
 
@@ -90,12 +90,12 @@ namespace WMFSDKWrapper
 
         public int GetAttributeCount()
         {
-            System.UInt16 cAtribs = 0;
+            System.UInt16 wStreamNum = 0;
             System.UInt16 pcAttributes;
 
             // A stream number of 0 counts only the file-level attributes, the same scope every
             // setter and deleter here uses.
-            MetdataEditorHeaderInfo.GetAttributeCount(cAtribs, out pcAttributes);
+            MetadataEditorHeaderInfo.GetAttributeCount(wStreamNum, out pcAttributes);
 
             return pcAttributes;
         }
@@ -104,7 +104,7 @@ namespace WMFSDKWrapper
         {
             try
             {
-                System.UInt16 pcAttributes = 0;
+                System.UInt16 wStreamNum = 0;
                 WMFSDKWrapper.WMT_ATTR_DATATYPE pType;
                 byte[] pValue = null;
                 System.UInt16 pcbAttribLength = 0;
@@ -112,9 +112,9 @@ namespace WMFSDKWrapper
 
                 // First call passes a null buffer so the SDK only reports the value's byte length
                 // in pcbAttribLength; the second call fills a buffer of exactly that size.
-                MetdataEditorHeaderInfo.GetAttributeByName(ref pcAttributes, attrName, out pType, pValue, ref pcbAttribLength);
+                MetadataEditorHeaderInfo.GetAttributeByName(ref wStreamNum, attrName, out pType, pValue, ref pcbAttribLength);
                 pValue = new byte[pcbAttribLength];
-                MetdataEditorHeaderInfo.GetAttributeByName(ref pcAttributes, attrName, out pType, pValue, ref pcbAttribLength);
+                MetadataEditorHeaderInfo.GetAttributeByName(ref wStreamNum, attrName, out pType, pValue, ref pcbAttribLength);
 
                 result = ConvertByteArrayToString(pValue, pcbAttribLength, pType);
                 // The string conversion wraps text in double quotes, so quotes and spaces are
@@ -151,14 +151,14 @@ namespace WMFSDKWrapper
             {
                 // Same two-pass pattern as by-name lookup: null name and value buffers make the
                 // SDK return only the name length in characters and the value length in bytes.
-                MetdataEditorHeaderInfo.GetAttributeByIndex(wIndex, ref wStreamNum, strName,
+                MetadataEditorHeaderInfo.GetAttributeByIndex(wIndex, ref wStreamNum, strName,
                   ref pcchNameLen, out pType, pValue, ref pcbLength);
 
                 // The name buffer is a string of pcchNameLen NUL characters handed to the SDK to
                 // fill; the trailing terminator is trimmed afterwards.
-                strName = new String('\0', (int)pcchNameLen);
-                pValue = new byte[(int)pcbLength];
-                MetdataEditorHeaderInfo.GetAttributeByIndex(wIndex, ref wStreamNum, strName,
+                strName = new String('\0', pcchNameLen);
+                pValue = new byte[pcbLength];
+                MetadataEditorHeaderInfo.GetAttributeByIndex(wIndex, ref wStreamNum, strName,
                                                              ref pcchNameLen, out pType,
                                                              pValue, ref pcbLength);
 
@@ -235,7 +235,7 @@ namespace WMFSDKWrapper
                 System.UInt16 Language = 0;
                 System.UInt16 pwIndex;
 
-                MetdataEditorHeaderInfo.AddAttribute(wStreamNum, pwszAttribName,
+                MetadataEditorHeaderInfo.AddAttribute(wStreamNum, pwszAttribName,
                   out pwIndex, DataType, Language, pbValue, (uint)nValueLength);
 
                 tagChanged = true;
@@ -254,7 +254,7 @@ namespace WMFSDKWrapper
 
                 // The length is cast to UInt16 here, so values above 65535 bytes are truncated in
                 // length.
-                MetdataEditorHeaderInfo.SetAttribute(wStreamNum, pwszAttribName, DataType, pbValue, (System.UInt16)nValueLength);
+                MetadataEditorHeaderInfo.SetAttribute(wStreamNum, pwszAttribName, DataType, pbValue, (System.UInt16)nValueLength);
 
                 tagChanged = true;
             }
@@ -272,7 +272,7 @@ namespace WMFSDKWrapper
             // A missing name is silently ignored.
             if (-1 != wIndex)
             {
-                MetdataEditorHeaderInfo.DeleteAttribute(wStreamNum, (System.UInt16)wIndex);
+                MetadataEditorHeaderInfo.DeleteAttribute(wStreamNum, (System.UInt16)wIndex);
                 tagChanged = true;
             }
         }
@@ -365,7 +365,7 @@ namespace WMFSDKWrapper
                     // byte-order mark before the text is decoded.
                     if (dwValueLen == 0)
                         sReturn = null;
-                    else if ((255 == System.Convert.ToInt16(pbValue[0])) && (254 == System.Convert.ToInt16(pbValue[1])))
+                    else if ((255 == pbValue[0]) && (254 == pbValue[1]))
                     {
                         // UTF16-LE with BOM
                         sReturn = "\"UTF-16LE BOM+\"";
@@ -376,7 +376,7 @@ namespace WMFSDKWrapper
                                 sReturn += System.Convert.ToString(System.BitConverter.ToChar(pbValue, ix));
                         sReturn += "\"";
                     }
-                    else if ((254 == System.Convert.ToInt16(pbValue[0])) && (255 == System.Convert.ToInt16(pbValue[1])))
+                    else if ((254 == pbValue[0]) && (255 == pbValue[1]))
                     {
                         // UTF16-BE with BOM
                         sReturn = "\"UTF-16BE BOM+\"";
@@ -429,7 +429,7 @@ namespace WMFSDKWrapper
                     break;
 
                 case WMT_ATTR_DATATYPE.WMT_TYPE_GUID:
-                    sReturn = System.BitConverter.ToString(pbValue, 0, (int)pbValue.Length);
+                    sReturn = System.BitConverter.ToString(pbValue, 0, pbValue.Length);
                     break;
             }
 
