@@ -15,7 +15,7 @@ namespace SyvoTia.Helpers
       return CreateHttpWebRequest(url, null, null, false);
     }
 
-          public static HttpWebRequest CreateHttpWebRequest(string url, bool AutoRedirect)
+    public static HttpWebRequest CreateHttpWebRequest(string url, bool AutoRedirect)
     {
       return CreateHttpWebRequest(url, null, null, AutoRedirect);
     }
@@ -32,10 +32,7 @@ namespace SyvoTia.Helpers
       // queue.
       httpReq.ServicePoint.ConnectionLimit = 150;
       httpReq.KeepAlive = true;
-if(AutoRedirect==true)
-        httpReq.AllowAutoRedirect   = true;
-else
-      httpReq.AllowAutoRedirect = false;
+      httpReq.AllowAutoRedirect = AutoRedirect;
       httpReq.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.Default); 
       httpReq.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
       // The cookie collection and the raw cookie header are independent: either, both or neither
@@ -139,12 +136,10 @@ else
       string Url = "";
       WebHeaderCollection whCollection = webresponse.Headers;
 
-      if (webresponse.StatusCode == HttpStatusCode.Found  ||
-        webresponse.StatusCode == HttpStatusCode.Found  ||
-        webresponse.StatusCode == HttpStatusCode.MovedPermanently||
+      if (webresponse.StatusCode == HttpStatusCode.Found ||
         webresponse.StatusCode == HttpStatusCode.MovedPermanently)
       {
-        Url = whCollection["Location"] as string;
+        Url = whCollection["Location"];
         Url = Url.Trim();
       }
       if (whCollection["Set-Cookie"] != null)
@@ -187,7 +182,7 @@ else
       string _strSafeString = "";
       foreach (char ch in text)
       {
-        int _num = (int)ch;
+        int _num = ch;
         if ((_num >= 48 && _num <= 57) || (_num >= 65 && _num <= 90) || (_num >= 97 && _num <= 122))
           _strSafeString += ch;
         else
