@@ -184,8 +184,8 @@ namespace SyvoTia
             UpgradeCheckresults_Error = null;
             try
             {
-                SyvoTiaAppServices OS = new SyvoTiaAppServices();
-                this.appDetails = OS.GetLastKnownVersion(this._AppName);
+                SyvoTiaAppServices appServices = new SyvoTiaAppServices();
+                this.appDetails = appServices.GetLastKnownVersion(this._AppName);
 
             }
             catch (Exception ex)
